@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading;
 using Clients.EvoKitchen.Models;
 using Plugin.App.Services;
 using Plugin.App.Workers;
@@ -15,11 +14,14 @@ namespace Plugin.Tests
 {
     public class CookingWorkerTests
     {
-        private static CookingWorker StartWorker(InMemoryFront front, EvoKitchenConfig config)
+        /// <summary>
+        /// Starts the worker, which runs at its start, and stops it.
+        /// </summary>
+        private static void RunWorker(InMemoryFront front, EvoKitchenConfig config)
         {
             var configurationService = new BaseConfigurationService<EvoKitchenConfig>(Directory.CreateTempSubdirectory().FullName);
             configurationService.Save(config);
-            return new CookingWorker(Logger.None, front, new CookingService(Logger.None), configurationService);
+            new CookingWorker(Logger.None, front, new CookingService(Logger.None), configurationService).Dispose();
         }
 
         private static DeliveryOrder AddOrder(InMemoryFront front, string source = "Site", decimal sum = 100, int dueInMinutes = 10,
@@ -43,10 +45,9 @@ namespace Plugin.Tests
             var front = new InMemoryFront();
             var order = AddOrder(front, source: "SITE");
 
-            using (StartWorker(front, new EvoKitchenConfig { SourcesForCooking = { "site" } }))
-            {
-                Assert.True(SpinWait.SpinUntil(() => order.Status == DeliveryStatus.CookingStarted, TimeSpan.FromSeconds(5)));
-            }
+            RunWorker(front, new EvoKitchenConfig { SourcesForCooking = { "site" } });
+
+            Assert.Equal(DeliveryStatus.CookingStarted, order.Status);
         }
 
         [Theory]
@@ -58,10 +59,7 @@ namespace Plugin.Tests
             var front = new InMemoryFront();
             var order = AddOrder(front, source, sum, dueInMinutes, durationMinutes);
 
-            using (var worker = StartWorker(front, new EvoKitchenConfig { SourcesForCooking = { "Site" } }))
-            {
-                worker.Elapsed();
-            }
+            RunWorker(front, new EvoKitchenConfig { SourcesForCooking = { "Site" } });
 
             Assert.Equal(cooked ? DeliveryStatus.CookingStarted : DeliveryStatus.New, order.Status);
         }
@@ -74,10 +72,7 @@ namespace Plugin.Tests
             front.ChangeDeliveryOrderStatus(order, DeliveryStatus.CookingStarted);
             var revision = order.Revision;
 
-            using (var worker = StartWorker(front, new EvoKitchenConfig { SourcesForCooking = { "Site" } }))
-            {
-                worker.Elapsed();
-            }
+            RunWorker(front, new EvoKitchenConfig { SourcesForCooking = { "Site" } });
 
             Assert.Equal(revision, order.Revision);
         }
@@ -95,10 +90,7 @@ namespace Plugin.Tests
                 config.SourcesForCooking.Add(source);
             }
 
-            using (var worker = StartWorker(front, config))
-            {
-                worker.Elapsed();
-            }
+            RunWorker(front, config);
 
             Assert.Equal(DeliveryStatus.New, order.Status);
         }
@@ -113,10 +105,7 @@ namespace Plugin.Tests
             var order = AddOrder(front, dueInMinutes: dueInMinutes, durationMinutes: localDurationEnabled ? 60 : 30, type: OrderServiceTypes.DiningRoom);
             var config = new EvoKitchenConfig { SourcesForCooking = { "Site" }, LocalDurationEnabled = localDurationEnabled, LocalDuration = localDuration };
 
-            using (var worker = StartWorker(front, config))
-            {
-                worker.Elapsed();
-            }
+            RunWorker(front, config);
 
             Assert.Equal(cooked ? DeliveryStatus.CookingStarted : DeliveryStatus.New, order.Status);
         }

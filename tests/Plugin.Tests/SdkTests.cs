@@ -31,6 +31,7 @@ namespace Plugin.Tests
         public void WorkerRunsAtStartAndOnItsIntervalPastAnExceptionUntilDisposed()
         {
             var worker = new CountingWorker();
+            Assert.NotEqual(0, worker.Runs);
             Assert.True(SpinWait.SpinUntil(() => worker.Runs >= 3, TimeSpan.FromSeconds(5)));
 
             worker.Dispose();

@@ -31,8 +31,9 @@ namespace Awesome.Worker.Base
 
         public void Start()
         {
-            _timer = new Timer(_ => Run(), null, TimeSpan.Zero, _interval);
             Logger.Information("[{WorkerName}] Started, interval {Interval}", _name, _interval);
+            Run();
+            _timer = new Timer(_ => Run(), null, _interval, _interval);
         }
 
         private void Run()
