@@ -53,6 +53,6 @@ namespace Plugin.App
         /// <summary>
         /// Stops the workers and closes the log.
         /// </summary>
-        public void Dispose() => _container.Dispose();
+        public virtual void Dispose() => _container.Dispose();
     }
 }
