@@ -32,7 +32,6 @@ new BaseConfigurationService<EvoKitchenConfig>(AppContext.BaseDirectory).Save(ne
 
 using (new EvoKitchenPlugin(front))
 {
-    Thread.Sleep(TimeSpan.FromSeconds(5));
     front.AddOrder(Order(5, "Phone", 300, 60));
     Console.WriteLine("A cashier took order 5");
     Thread.Sleep(TimeSpan.FromSeconds(int.Parse(args[1])));
