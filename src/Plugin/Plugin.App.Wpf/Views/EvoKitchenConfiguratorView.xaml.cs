@@ -109,7 +109,7 @@ namespace Plugin.App.Wpf.Views
             _ = this.OneWayBind(ViewModel, viewModel => viewModel.AutomaticCookingEnabled,
                 view => view.LocalDurationCheckBox.IsEnabled);
             _ = this.OneWayBind(ViewModel, viewModel => viewModel.AutomaticCookingEnabled,
-                view => view.LocalDurationCheckBox.IsChecked, x => x ? !x : x);
+                view => view.LocalDurationCheckBox.IsChecked, x => x ? LocalDurationCheckBox.IsChecked : x);
             
             
             _ = this.OneWayBind(ViewModel, viewModel => viewModel.LocalDurationEnabled,
