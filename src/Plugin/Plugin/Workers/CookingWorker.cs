@@ -47,7 +47,7 @@ namespace Plugin.App.Workers
 
             if (config.AutomaticCookingEnabled != false)
             {
-                var ordersForSend = _operationService.GetDeliveryOrders(false)
+                var ordersForCooking = _operationService.GetDeliveryOrders(false)
                     .Where(item => item.ResultSum > 0)
                     .Where(item =>
                         config.SourcesForCooking.Any(source => source.Equals(item.OriginName, StringComparison.OrdinalIgnoreCase))
@@ -64,12 +64,12 @@ namespace Plugin.App.Workers
 
                 if (config.LocalDurationEnabled)
                 {
-                    ordersForSend = ordersForSend.Where(item => item.OrderType.OrderServiceType != OrderServiceTypes.DiningRoom
-                                                                || item.ExpectedDeliverTime.AddMinutes(-1 * config.LocalDuration) < DateTime.Now);
+                    ordersForCooking = ordersForCooking.Where(item => item.OrderType.OrderServiceType != OrderServiceTypes.DiningRoom
+                                                                      || item.ExpectedDeliverTime.AddMinutes(-1 * config.LocalDuration) < DateTime.Now);
                 }
                 else
                 {
-                    ordersForSend = ordersForSend.Where(item =>
+                    ordersForCooking = ordersForCooking.Where(item =>
                     {
                         if (item.OrderType.OrderServiceType == OrderServiceTypes.DiningRoom)
                         {
@@ -80,7 +80,7 @@ namespace Plugin.App.Workers
                     });
                 }
 
-                foreach (var item in ordersForSend)
+                foreach (var item in ordersForCooking)
                 {
                     try
                     {
