@@ -128,7 +128,7 @@ namespace Plugin.App.Wpf.ViewModels
             _disposables = disposables;
 
             RemoveSourceCommand = ReactiveCommand.Create<string>(item => { SourceForCookingList.Remove(item); }, null);
-            AddSourceCommand = ReactiveCommand.CreateFromObservable(AddTerminal, this.WhenAnyValue(x => x.SourceForCooking)
+            AddSourceCommand = ReactiveCommand.CreateFromObservable(AddSource, this.WhenAnyValue(x => x.SourceForCooking)
                 .Select(x => !string.IsNullOrWhiteSpace(x))).DisposeWith(_disposables);
             
             IsUpdatingFromServer = true;
@@ -378,7 +378,7 @@ namespace Plugin.App.Wpf.ViewModels
             }, RxApp.MainThreadScheduler);
         }
 
-        public IObservable<Unit> AddTerminal()
+        public IObservable<Unit> AddSource()
         {
             return Observable.Start(() =>
             {

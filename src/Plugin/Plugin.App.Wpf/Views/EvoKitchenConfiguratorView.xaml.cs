@@ -19,7 +19,7 @@ namespace Plugin.App.Wpf.Views
         public EvoKitchenConfiguratorView()
         {
             InitializeComponent();
-            this.WhenActivated(Activatied);
+            this.WhenActivated(Activated);
             Locator.Current?.GetService<ResourceService>()?.SetTheme(Resources);
         }
         
@@ -36,7 +36,7 @@ namespace Plugin.App.Wpf.Views
         
         object IViewFor.ViewModel { get => ViewModel; set => ViewModel = (EvoKitchenConfiguratorViewModel) value; }
         
-        private void Activatied(CompositeDisposable disposable)
+        private void Activated(CompositeDisposable disposable)
         {
             _ = this.Bind(ViewModel, vm => vm.Server, v => v.ServerInput.Text ).DisposeWith(disposable);
             _ = this.OneWayBind(ViewModel, vm => vm.WindowActive, v => v.Control.Visibility, new TrueToVisibleConverter()).DisposeWith(disposable);
