@@ -5,7 +5,6 @@ using System.Net;
 using System.Reactive;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Windows;
 using System.Windows.Threading;
 using Autofac;
 using Autofac.Core;
@@ -160,7 +159,7 @@ namespace Plugin.App.Wpf.ViewModels
 
         #region IScreen implementation
 
-        public Dispatcher Dispatcher => ((DispatcherObject)(HostScreen as AppRouterScreen)!.View!).Dispatcher;
+        public Dispatcher Dispatcher => (HostScreen as AppRouterScreen)!.View!.Dispatcher;
         public string UrlPathSegment => "EvoKitchenConfiguratorView";
         public IScreen HostScreen { get; }
 
@@ -179,7 +178,7 @@ namespace Plugin.App.Wpf.ViewModels
         public ReactiveCommand<Unit, Unit> ShowLocalDurationInfoCommand { get; }
 
         public ReactiveCommand<Unit, Unit> CloseCommand =>
-            ReactiveCommand.Create(((Window)(HostScreen as AppRouterScreen)!.View!).Close);
+            ReactiveCommand.Create((HostScreen as AppRouterScreen)!.View!.Close);
 
         public IViewManager ViewManager { get; }
         public ReactiveCommand<string, Unit> RemoveSourceCommand { get; }
@@ -313,7 +312,7 @@ namespace Plugin.App.Wpf.ViewModels
                             Dispatcher.Invoke(() =>
                             {
                                 _dialogService.ShowNotification("ПЛАГИН УСПЕШНО АКТИВИРОВАН", "", "ХОРОШО");
-                                ((Window)(HostScreen as AppRouterScreen)!.View!).Close();
+                                (HostScreen as AppRouterScreen)!.View!.Close();
                             });
                         }
                         else
